@@ -35,16 +35,6 @@ namespace CmConvertService.lmpl
 
         int ICmConvertService.ConvertToPdf(System.Collections.Generic.List<string> imageList, string dstPath, Enum.ImageCompressionEnum compression, ConvertProcessCallBack.ProgressCallBack processCallBack)
         {
-            if (processCallBack != null)
-            {
-                CmConvertHelper.RegConvertProgressCB(processCallBack);
-            }
-            foreach (var src in imageList)
-            {
-                IntPtr srcPtr = Ascii2UTF8(src);
-                CmConvertHelper.AddFileToPDFList(srcPtr);
-                Marshal.FreeHGlobal(srcPtr);
-            }
             var quality = 50;
             switch (compression)
             {
@@ -59,6 +49,16 @@ namespace CmConvertService.lmpl
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(compression), compression, null);
+            }
+            if (processCallBack != null)
+            {
+                CmConvertHelper.RegConvertProgressCB(processCallBack);
+            }
+            foreach (var src in imageList)
+            {
+                IntPtr srcPtr = Ascii2UTF8(src);
+                CmConvertHelper.AddFileToPDFList(srcPtr);
+                Marshal.FreeHGlobal(srcPtr);
             }
             IntPtr dstPtr = Ascii2UTF8(dstPath);
             var ret = CmConvertHelper.ConvertToPDF(dstPtr, quality);
