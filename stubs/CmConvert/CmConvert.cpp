@@ -1,4 +1,5 @@
 // 替身：厂商原生库 CmConvert 的入口，以 gdk-pixbuf、libtiff、cairo、poppler-cpp 实现；0 为完成，负数为失败
+#include <algorithm>
 #include <string>
 #include <vector>
 #include <cairo-pdf.h>
