@@ -68,11 +68,6 @@ namespace CmConvertService.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => service.ConvertToPdf(images, path, (ImageCompressionEnum)9, null));
             Assert.Equal(0, service.ConvertToPdf(images.GetRange(0, 1), path, ImageCompressionEnum.Low, null));
             Assert.Equal(1, service.GetPdfPageCount(path));
-        }
-
-        [Fact]
-        public void GetPdfPageCount_AnswersZeroForMissingFile()
-        {
             Assert.Equal(0, service.GetPdfPageCount(dir + "none.pdf"));
         }
 
@@ -80,9 +75,11 @@ namespace CmConvertService.Tests
         public async Task PDFConvertToImage_RendersJpegs()
         {
             var folder = dir + "pages/";
-            var files = await service.PDFConvertToImage(MakePdf(ImageCompressionEnum.Standard), folder, 1, 2);
+            var pdf = MakePdf(ImageCompressionEnum.Standard);
+            var files = await service.PDFConvertToImage(pdf, folder, 1, 2);
             Assert.Equal(new[] { folder + "Standard_0001.jpg", folder + "Standard_0002.jpg" }, files);
             Assert.All(files, file => Assert.Equal(0xD8FF, BitConverter.ToUInt16(File.ReadAllBytes(file))));
+            Assert.Equal(files.GetRange(1, 1), await service.PDFConvertToImage(pdf, folder, 2, 2));
         }
     }
 }

@@ -101,7 +101,7 @@ namespace CmConvertService.lmpl
                 Marshal.FreeHGlobal(pdfpath);
                 Marshal.FreeHGlobal(outptr);
 
-                for (int i = 0; i < endPageIndex; i++)
+                for (int i = startPageIndex - 1; i < endPageIndex; i++)
                 {
                     var outfilepath = Path.Combine(outputFolder, new FileInfo(pdfPath).Name.Replace(".pdf", "") + "_" + (i + 1).ToString().PadLeft(4, '0') + ".jpg");
                     if (File.Exists(outfilepath))
