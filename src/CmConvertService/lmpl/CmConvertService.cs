@@ -97,7 +97,7 @@ namespace CmConvertService.lmpl
 
                 IntPtr outptr = Ascii2UTF8(outfile);
 
-                int ret = CmConvertHelper.PDFRenderPages(pdfpath, "", outptr, startPageIndex, endPageIndex, 96);
+                CmConvertHelper.PDFRenderPages(pdfpath, "", outptr, startPageIndex, endPageIndex, 96);
                 Marshal.FreeHGlobal(pdfpath);
                 Marshal.FreeHGlobal(outptr);
 
@@ -117,7 +117,7 @@ namespace CmConvertService.lmpl
         {
             int pageCount = 0;
             IntPtr pdfpath = Ascii2UTF8(pdfPath);
-            int ret = CmConvertHelper.GetPDFPageCount(pdfpath, "", out pageCount);
+            CmConvertHelper.GetPDFPageCount(pdfpath, "", out pageCount);
             Marshal.FreeHGlobal(pdfpath);
             return pageCount;
         }
