@@ -92,13 +92,13 @@ namespace CmConvertService.lmpl
                 {
                     Directory.CreateDirectory(outputFolder);
                 }
-                IntPtr pdfpath = Ascii2UTF8(pdfPath);
+                IntPtr pdfPtr = Ascii2UTF8(pdfPath);
                 string outfile = Path.Combine(outputFolder, new FileInfo(pdfPath).Name.Replace(".pdf", ".jpg"));
 
                 IntPtr outptr = Ascii2UTF8(outfile);
 
-                CmConvertHelper.PDFRenderPages(pdfpath, "", outptr, startPageIndex, endPageIndex, 96);
-                Marshal.FreeHGlobal(pdfpath);
+                CmConvertHelper.PDFRenderPages(pdfPtr, "", outptr, startPageIndex, endPageIndex, 96);
+                Marshal.FreeHGlobal(pdfPtr);
                 Marshal.FreeHGlobal(outptr);
 
                 for (int i = startPageIndex - 1; i < endPageIndex; i++)
@@ -116,9 +116,9 @@ namespace CmConvertService.lmpl
         int ICmConvertService.GetPdfPageCount(string pdfPath)
         {
             int pageCount = 0;
-            IntPtr pdfpath = Ascii2UTF8(pdfPath);
-            CmConvertHelper.GetPDFPageCount(pdfpath, "", out pageCount);
-            Marshal.FreeHGlobal(pdfpath);
+            IntPtr pdfPtr = Ascii2UTF8(pdfPath);
+            CmConvertHelper.GetPDFPageCount(pdfPtr, "", out pageCount);
+            Marshal.FreeHGlobal(pdfPtr);
             return pageCount;
         }
     }
