@@ -19,11 +19,11 @@ namespace CmConvertService.lmpl
             }
             foreach (var src in imageList)
             {
-                IntPtr srcPtr = Ascii2UTF8(src);
+                IntPtr srcPtr = StringToUtf8(src);
                 CmConvertHelper.AddFileToTIFList(srcPtr);
                 Marshal.FreeHGlobal(srcPtr);
             }
-            IntPtr dstPtr = Ascii2UTF8(dstPath);
+            IntPtr dstPtr = StringToUtf8(dstPath);
 
             CmConvertHelper.SetTifCodeOption(1, 75);
 
@@ -56,11 +56,11 @@ namespace CmConvertService.lmpl
             }
             foreach (var src in imageList)
             {
-                IntPtr srcPtr = Ascii2UTF8(src);
+                IntPtr srcPtr = StringToUtf8(src);
                 CmConvertHelper.AddFileToPDFList(srcPtr);
                 Marshal.FreeHGlobal(srcPtr);
             }
-            IntPtr dstPtr = Ascii2UTF8(dstPath);
+            IntPtr dstPtr = StringToUtf8(dstPath);
             var ret = CmConvertHelper.ConvertToPDF(dstPtr, quality);
             Marshal.FreeHGlobal(dstPtr);
             CmConvertHelper.ClearConvert(1);
@@ -72,7 +72,7 @@ namespace CmConvertService.lmpl
             return CmConvertHelper.CancelConvert();
         }
 
-        private IntPtr Ascii2UTF8(string path)
+        private IntPtr StringToUtf8(string path)
         {
             byte[] strbyte = Encoding.UTF8.GetBytes(path);
             IntPtr pstr = Marshal.AllocHGlobal(strbyte.Length + 1);
@@ -92,10 +92,10 @@ namespace CmConvertService.lmpl
                 {
                     Directory.CreateDirectory(outputFolder);
                 }
-                IntPtr pdfPtr = Ascii2UTF8(pdfPath);
+                IntPtr pdfPtr = StringToUtf8(pdfPath);
                 string outfile = Path.Combine(outputFolder, new FileInfo(pdfPath).Name.Replace(".pdf", ".jpg"));
 
-                IntPtr outptr = Ascii2UTF8(outfile);
+                IntPtr outptr = StringToUtf8(outfile);
 
                 CmConvertHelper.PDFRenderPages(pdfPtr, "", outptr, startPageIndex, endPageIndex, 96);
                 Marshal.FreeHGlobal(pdfPtr);
@@ -116,7 +116,7 @@ namespace CmConvertService.lmpl
         int ICmConvertService.GetPdfPageCount(string pdfPath)
         {
             int pageCount = 0;
-            IntPtr pdfPtr = Ascii2UTF8(pdfPath);
+            IntPtr pdfPtr = StringToUtf8(pdfPath);
             CmConvertHelper.GetPDFPageCount(pdfPtr, "", out pageCount);
             Marshal.FreeHGlobal(pdfPtr);
             return pageCount;
